@@ -71,23 +71,11 @@ namespace JovialClipboard
                         {
                             if (menuitem.Selected)
                             {
+                                // The menu is rebuilt from arrClips in order, so the item's
+                                // position is its clip's position.
+                                arrClips.RemoveAt(items.IndexOf(menuitem));
                                 items.Remove(menuitem);
-                                int counter = 0;
-                                foreach (String item in arrClips)
-                                {
-                                    // Matching is by the timestamp prefix, so two clips added
-                                    // within the same second match the same entry, and the earlier
-                                    // one is removed.
-                                    if (item.StartsWith(menuitem.Text))
-                                    {
-                                        // Removing inside the foreach is only valid because the
-                                        // break follows immediately.
-                                        arrClips.RemoveAt(counter);
-                                        miClipsMenu.Text = "Clips (" + arrClips.Count + ")";
-                                        break;
-                                    }
-                                    counter++;
-                                }
+                                miClipsMenu.Text = "Clips (" + arrClips.Count + ")";
                                 break;
                             }
                         }
@@ -222,6 +210,7 @@ namespace JovialClipboard
 
                     // The counter equals the number of clips after the rebuild.
                     notifyIcon.Text = Constants.APP_TITLE + " (" + counter + " clips)";
+                    notifyIcon.ShowBalloonTip(500);
                 }
             }
         }
@@ -372,13 +361,20 @@ namespace JovialClipboard
 
         /// <summary>
         /// Opens the same context menu on a left click. ShowContextMenu is not public on
-        /// NotifyIcon, so it is reached through reflection, and GetMethod returns null if no such
-        /// member exists.
+        /// NotifyIcon, so it is reached through reflection; where no such member exists (Mono),
+        /// the menu is shown at the cursor instead.
         /// </summary>
         private void TrayIconSingleClick(object sender, EventArgs e)
         {
             MethodInfo mi = typeof(NotifyIcon).GetMethod("ShowContextMenu", BindingFlags.NonPublic | BindingFlags.Instance);
-            mi.Invoke(this.notifyIcon, null);
+            if (mi != null)
+            {
+                mi.Invoke(this.notifyIcon, null);
+            }
+            else
+            {
+                trayMenu.Show(Cursor.Position);
+            }
         }
         
         /// <summary>
