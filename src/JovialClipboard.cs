@@ -117,13 +117,13 @@ namespace JovialClipboard
 
             try
             {
-                writer = new StreamWriter(Environment.CurrentDirectory + "\\clips\\clip-" + System.DateTime.Now.ToString("yyyyMMdd-hhmmss") + ".txt");
+                writer = new StreamWriter(Environment.CurrentDirectory + "\\clips\\clip-" + System.DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".txt");
             }
             catch (DirectoryNotFoundException)
             {
                 Directory.CreateDirectory(Environment.CurrentDirectory + "\\clips");
 
-                writer = new StreamWriter(Environment.CurrentDirectory + "\\clips\\clip-" + System.DateTime.Now.ToString("yyyyMMdd-hhmmss") + ".txt");
+                writer = new StreamWriter(Environment.CurrentDirectory + "\\clips\\clip-" + System.DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".txt");
             }
             writer.WriteLine(Clipboard.GetText());
             writer.Close();
@@ -311,7 +311,7 @@ namespace JovialClipboard
         {
             try
             {
-                XmlReader reader = XmlReader.Create(new StringReader(Environment.CurrentDirectory + "\\JovialClipboard.xml"));
+                XmlReader reader = XmlReader.Create(Environment.CurrentDirectory + "\\JovialClipboard.xml");
 
                 XmlWriterSettings settings = new XmlWriterSettings();
                 settings.Indent = true;
@@ -329,6 +329,11 @@ namespace JovialClipboard
                     {
                         case XmlNodeType.Element:
                             w.WriteStartElement(r.Name);
+                            // A self-closing element has no EndElement node, so it is closed here.
+                            if (r.IsEmptyElement)
+                            {
+                                w.WriteEndElement();
+                            }
                             break;
                         case XmlNodeType.Text:
                             w.WriteString(r.Value);
