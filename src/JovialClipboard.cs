@@ -188,17 +188,15 @@ namespace JovialClipboard
                     // The 24-hour "HH" keeps the prefix exactly 15 characters. For example,
                     // "20151222-143005" plus "hello" gives "20151222-143005hello".
                     arrClips.Add(System.DateTime.Now.ToString("yyyyMMdd-HHmmss") + Clipboard.GetText());
-                    Object[] objClips = arrClips.ToArray();
 
                     // Clear old clips and replace with new clips
-                    this.miClipsMenu.Text = "Clips (" + objClips.Length + ")";
+                    this.miClipsMenu.Text = "Clips (" + arrClips.Count + ")";
                     this.miClipsMenu.DropDownItems.Clear();
 
                     // Iterate through our array of clips and add them into the trayMenu clips
                     int counter = 0;
-                    foreach (Object item in objClips)
+                    foreach (string str in arrClips)
                     {
-                        string str = (string)item;
                         // The first 15 characters are the timestamp shown as the label. The
                         // remainder, which may be empty, becomes the tooltip, and that tooltip is
                         // what later gets restored to the clipboard.
