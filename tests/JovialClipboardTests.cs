@@ -10,8 +10,9 @@ using Xunit;
 namespace JovialClipboard.Tests
 {
     /// <summary>
-    /// One test a job, each through the form as Main builds it and its tray menu. The clipboard
-    /// and the forms are shared, so all tests stay in this one class and run one at a time.
+    /// One test for each thing the tray menu does, each through the form as Main builds it and
+    /// its tray menu. The clipboard and the forms are shared, so all tests stay in this one class
+    /// and run one at a time.
     /// </summary>
     public class JovialClipboardTests
     {
